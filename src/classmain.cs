@@ -221,10 +221,10 @@ namespace TerminalHelpers
             {
                 int position = CalculatePosition(fromX, fromY);
                 // A length of 0 reads to the end of the row. With Cols=80 and fromX=10, the length
-                // is 70.
+                // is 71.
                 if (length == 0)
                 {
-                   length = Cols - fromX;
+                   length = Cols - fromX + 1;
                 }
 
                 HA_COPY_PS_TO_STR queryCopyPS = new HA_COPY_PS_TO_STR(position, length);
