@@ -42,7 +42,7 @@ namespace TerminalHelpers
                 ProcessStartInfo start = new ProcessStartInfo(FullPathHost, parmsend + " " + parmrecv);
                 // Handle inheritance needs the process to start without the shell.
                 start.UseShellExecute = false;
-                Process process = Process.Start(start);
+                using Process process = Process.Start(start);
                 // The local copies of the client handles must be released after start. Otherwise
                 // this side keeps the pipe open and never sees the host end it.
                 PipeSender.DisposeLocalCopyOfClientHandle();
@@ -104,8 +104,15 @@ namespace TerminalHelpers
                 if (PipeSenderStream != null)
                 {
                     // Plain "Close" text, not JSON, is written before the writer is closed.
-                    PipeSenderStream.WriteLine("Close");
-                    PipeSenderStream.Close();
+                    // A host that has already exited breaks the pipe; the closes below still run.
+                    try
+                    {
+                        PipeSenderStream.WriteLine("Close");
+                        PipeSenderStream.Close();
+                    }
+                    catch (IOException)
+                    {
+                    }
                     PipeSenderStream = null;
                 }
                 if (PipeSender != null)

@@ -85,7 +85,9 @@ namespace TerminalHelpers
                 FunctionNumber = FunctionNumber,
                 Length = Length,
                 PSPosition = PSPosition,
-                ReturnCode = ReturnCode
+                ReturnCode = ReturnCode,
+                MatchCase = MatchCase,
+                TimeoutSec = TimeoutSec
             };
             return ret;
         }

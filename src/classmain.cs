@@ -167,10 +167,12 @@ namespace TerminalHelpers
                 int y = 0;
                 if (Cols > 0 && Rows > 0)
                 {
-                    // The host reports a linear offset. The quotient is the zero-based row and the
-                    // remainder is used directly as X. With Cols=80 and offset 165, this gives y=3
-                    // and x=5, and CalculatePosition(5,3) maps back to 165.
-                    y = (int)Math.DivRem(curpos, Cols, out x);
+                    // The host reports a 1-based linear offset. Less one, the quotient is the
+                    // zero-based row and the remainder the zero-based X. With Cols=80 and offset
+                    // 165, this gives y=3 and x=5, and CalculatePosition(5,3) maps back to 165;
+                    // offset 160 gives y=2 and x=80.
+                    y = (int)Math.DivRem(curpos - 1, Cols, out x);
+                    x++;
                     y++;
                 }
 
@@ -362,7 +364,7 @@ namespace TerminalHelpers
                 int posY = 1;
                 // Each row is read whole and searched with the first occurrence of text_from only.
                 // index therefore counts matching rows, not matches within a row.
-                while (posY < Rows)
+                while (posY <= Rows)
                 {
                     // Формирование строки полученной с терминала
                     TerminalResult resline = GetTextPosition(1, posY, Cols);
@@ -443,7 +445,7 @@ namespace TerminalHelpers
             try
             {
                 int posY = 1;
-                while (posY < Rows)
+                while (posY <= Rows)
                 {
                     // Формирование строки полученной с терминала
                     TerminalResult resline = GetTextPosition(1, posY, Cols);

@@ -109,7 +109,7 @@ namespace TerminalHelpers.Tests
             using (ClassMain terminal = Connected())
             {
                 Assert.Equal("Customer:", terminal.GetTextPosition(3, 3, 9).Result);
-                Assert.Equal("PF3=Exit  PF12=Cancel  ENTER=Save".PadRight(78), terminal.GetTextPosition(3, 24, 0).Result);
+                Assert.Equal("PF3=Exit  PF12=Cancel  ENTER=Save        Page: ___ of 3".PadRight(78), terminal.GetTextPosition(3, 24, 0).Result);
                 string nl = Environment.NewLine;
                 Assert.Equal("Customer:" + nl + new string(' ', 9) + nl + "Name    :" + nl, terminal.GetScreenArea(3, 3, 11, 5).Result);
                 string[] screen = terminal.GetFullScreenArea().Result.Split(nl);
@@ -157,6 +157,9 @@ namespace TerminalHelpers.Tests
                 Assert.Equal("ACME______", terminal.GetTextPosition(13, 3, 10).Result);
                 Assert.True(terminal.SetFieldBetween("City", "Zip:", 0, "BERN").IsSuccess);
                 Assert.Equal("BERN", terminal.GetFieldPosition(13, 7).Result);
+                // Labels on the last row are found too.
+                Assert.True(terminal.SetFieldBetween("Page:", "of", 0, "2").IsSuccess);
+                Assert.Equal("2", terminal.GetFieldBetween("Page:", "of", 0).Result);
             }
         }
 
