@@ -1,4 +1,3 @@
-using Newtonsoft.Json;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -53,9 +52,7 @@ namespace TerminalHelpers
                 PipeSenderStream.AutoFlush = true;
                 PipeReceiverStream = new StreamReader(PipeReceiver);
                 // The first message is the handshake, and its response is Connect's result.
-                HA_BASE init = new HA_HOST_INITIALIZE(pathDll);
-                HA_BASE retinit = SendMessageAndWait(init);
-                return retinit;
+                return SendMessageAndWait(new HA_HOST_INITIALIZE(pathDll));
             }
             catch (Exception ex)
             {

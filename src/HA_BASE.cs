@@ -31,15 +31,13 @@ namespace TerminalHelpers
         public bool IsSuccess => ReturnCode == 0;
         internal string Serialize()
         {
-            string item= JsonConvert.SerializeObject(this);
-            return item;
+            return JsonConvert.SerializeObject(this);
         }
         internal static HA_BASE Deserialize(string jsontext)
         {
             try
             {
-                HA_BASE ret = JsonConvert.DeserializeObject<HA_BASE>(jsontext);
-                return ret;
+                return JsonConvert.DeserializeObject<HA_BASE>(jsontext);
             }
             catch
             {
@@ -79,7 +77,7 @@ namespace TerminalHelpers
         }
         internal HA_BASE Copy()
         {
-            var ret = new HA_BASE()
+            return new HA_BASE()
             {
                 DataString = string.Copy(DataString),
                 FunctionNumber = FunctionNumber,
@@ -89,7 +87,6 @@ namespace TerminalHelpers
                 MatchCase = MatchCase,
                 TimeoutSec = TimeoutSec
             };
-            return ret;
         }
 
     }

@@ -1,5 +1,3 @@
-using System.Text;
-
 namespace TerminalHelpers
 {
     public class HA_HOST_INITIALIZE : HA_BASE
@@ -9,11 +7,9 @@ namespace TerminalHelpers
         /// </summary>
         public HA_HOST_INITIALIZE(string pathDll)
         {
-            StringBuilder text = new StringBuilder();
-            text.Append(pathDll);
             FunctionNumber = 1000;
-            DataString = text.ToString();
-            Length = (uint)text.Length;
+            DataString = pathDll ?? "";
+            Length = (uint)DataString.Length;
             PSPosition = 0;
         }
     }

@@ -1,5 +1,4 @@
 using System;
-using TerminalHelpers;
 
 namespace TerminalHelpers
 {

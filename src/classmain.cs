@@ -171,7 +171,7 @@ namespace TerminalHelpers
                     // zero-based row and the remainder the zero-based X. With Cols=80 and offset
                     // 165, this gives y=3 and x=5, and CalculatePosition(5,3) maps back to 165;
                     // offset 160 gives y=2 and x=80.
-                    y = (int)Math.DivRem(curpos - 1, Cols, out x);
+                    y = Math.DivRem(curpos - 1, Cols, out x);
                     x++;
                     y++;
                 }
