@@ -387,16 +387,15 @@ namespace TerminalHelpers
                             // An empty text_to means up to the end of the line. If text_to is
                             // missing on the chosen row, the scan moves on with index still at 0,
                             // and the next matching row is used.
-                            int posOfposX = string.IsNullOrEmpty(text_to) ? line.Length : line.IndexOf(text_to, posX);
-                                if (posOfposX >= 0)
+                            int posToX = string.IsNullOrEmpty(text_to) ? line.Length : line.IndexOf(text_to, posX);
+                            if (posToX >= 0)
                             {
                                 // Targets the middle of the gap between the two labels, so the
                                 // position falls inside the field rather than on a label edge.
                                 // After text_from ends at 10 and text_to starts at 30, the target
                                 // is 20.
-                                int modifPosX = posX + (posOfposX - posX) / 2;
-                                TerminalResult resultSetPosition = SetFieldPosition(modifPosX, posY, value);
-                                return resultSetPosition;
+                                int modifPosX = posX + (posToX - posX) / 2;
+                                return SetFieldPosition(modifPosX, posY, value);
                             }
                         }
                     }
@@ -465,12 +464,11 @@ namespace TerminalHelpers
                         {
                             // Добавление кол-ва символов уже найденного кода к строке
                             posX += text_from.Length;
-                            int posOfposX = string.IsNullOrEmpty(text_to) ? line.Length : line.IndexOf(text_to, posX);
-                            if (posOfposX >= 0)
+                            int posToX = string.IsNullOrEmpty(text_to) ? line.Length : line.IndexOf(text_to, posX);
+                            if (posToX >= 0)
                             {
-                                int modifPosX = posX + (posOfposX - posX) / 2;
-                                TerminalResult resultSetPosition = GetFieldPosition(modifPosX, posY);
-                                return resultSetPosition;
+                                int modifPosX = posX + (posToX - posX) / 2;
+                                return GetFieldPosition(modifPosX, posY);
                             }
                         }
                     }
