@@ -6,9 +6,9 @@ using Xunit;
 namespace TerminalHelpers.Tests
 {
     /// <summary>
-    /// One test a job of ClassMain, through the helper program and the stand-in of stubs/.
+    /// One test for each ClassMain operation, through the helper program and the stand-in of stubs/.
     /// </summary>
-    public class JobTests
+    public class ClassMainTests
     {
         private static readonly string Stubs = FindStubs();
         private static readonly string Library = Path.Combine(Stubs, "libhllapi.so");
